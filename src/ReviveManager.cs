@@ -27,7 +27,7 @@ public class ReviveManager : MonoBehaviour {
         currentTime += Time.deltaTime;
         if (currentTime > 0.035f )
         {
-            currentTime = 0f;
+            currentTime -= 0.035f;
             reviveSelectTime -= 0.035f;
             if (reviveSelectTime <= 0f)
             {
