@@ -57,6 +57,7 @@ public class RollingCity : MonoBehaviour {
             // independent of speed and of pause or game over.
             transform.position += new Vector3(0, 0, -1) * 10f * Time.deltaTime;
             checkBlocks();
+            return;
         }
 
         if (GameOverFlag || pauseFlag) {
