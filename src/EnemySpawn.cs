@@ -67,6 +67,7 @@ public class EnemySpawn : MonoBehaviour {
             {
                 GameObject tempBlock = CurrentBlockList[i];
                 CurrentBlockList.RemoveAt(i);
+                _playerM.currentStackObjList.RemoveAll(stack => stack.transform.IsChildOf(tempBlock.transform));
                 Destroy(tempBlock);
                 GameObject tempNewBlock = Instantiate(EnemyPresets[themaNumber]);
                 tempNewBlock.transform.parent = this.transform;

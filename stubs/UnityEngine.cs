@@ -132,6 +132,7 @@ namespace UnityEngine {
 
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
+        public bool IsChildOf(Transform parent) { return this == parent || (parentTransform != null && parentTransform.IsChildOf(parent)); }
     }
 
     public class MonoBehaviour : Component {
