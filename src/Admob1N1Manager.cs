@@ -93,6 +93,10 @@ public class Admob1N1Manager : MonoBehaviour {
         {
             adUnitId = adUnitId_Interstitial_iOS;
         }
+        if (this.interstitial != null)
+        {
+            this.interstitial.Destroy();
+        }
         // Create an interstitial.
         this.interstitial = new InterstitialAd(adUnitId);
         // Register for ad events.
@@ -105,7 +109,7 @@ public class Admob1N1Manager : MonoBehaviour {
     }
     public void ShowInterstitialAd()
     {
-        int iOSSystemVersion = int.Parse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3));
+        int.TryParse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3), out int iOSSystemVersion);
         if (iOSSystemVersion >= 26)
         {
             return;
@@ -119,7 +123,7 @@ public class Admob1N1Manager : MonoBehaviour {
     }
     public void ShowRewardAd()
     {
-        int iOSSystemVersion = int.Parse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3));
+        int.TryParse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3), out int iOSSystemVersion);
         if (iOSSystemVersion >= 26)
         {
             _scM.ReviveEvent();

@@ -11,6 +11,7 @@ using Xunit;
 
 /// <summary>One test a job, through the scene that the start builds, in frames of 1/60 s.</summary>
 public class GameTests : IDisposable {
+    static readonly string android = SystemInfo.operatingSystem;
     readonly StringWriter log = new StringWriter();
     GameScene scene;
 
@@ -24,6 +25,8 @@ public class GameTests : IDisposable {
 
     public void Dispose() {
         File.Delete(PlayerPrefs.path);
+        Application.platform = RuntimePlatform.Android;
+        SystemInfo.operatingSystem = android;
     }
 
     /// <summary>A new program run: the scene built anew, the store not yet initialized.</summary>
@@ -230,6 +233,16 @@ public class GameTests : IDisposable {
         scene.ads.HandleRewardedClosed(null, EventArgs.Empty); // as the ad network calls it
         Assert.Equal("title", scene.State);
         Assert.Equal(1, scene.saveLoad.playCount);
+        // On iOS, whose system name has no API level, the ads still work.
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        SystemInfo.operatingSystem = "iOS 12.1.4";
+        scene.Command("play");
+        Crash();
+        scene.Command("revive");
+        Assert.Equal(2, scene.saveLoad.reviveCount);
+        Crash();
+        scene.Command("continue");
+        Assert.Equal("title", scene.State);
     }
 
     [Fact]
