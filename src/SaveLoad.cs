@@ -23,8 +23,8 @@ public class SaveLoad : MonoBehaviour {
     public bool bgOn = true;
     public int duplicateCnt = 0;
     /// <summary>
-    /// Stored with DateTime.ToString and read back with DateTime.Parse, so both rely on the same
-    /// culture format.
+    /// Stored in the sortable format ("s"), which DateTime.Parse reads back in every culture, so a
+    /// change of the device's language or region keeps it readable.
     /// </summary>
     public DateTime lastPlayDate = DateTime.Now.Date;
 
@@ -46,11 +46,11 @@ public class SaveLoad : MonoBehaviour {
 
 
     /// <summary>
-    /// Persists only the coin key; the other fields wait for Save.
+    /// Saves every field, since Load reads them all once the coin key exists.
     /// </summary>
     public void CoinUpSave(int addAmount) {
         coin += addAmount;
-        PlayerPrefs.SetInt("coin", coin);
+        Save();
     }
     public void Save() {
         PlayerPrefs.SetInt("coin", coin);
@@ -67,7 +67,7 @@ public class SaveLoad : MonoBehaviour {
         PlayerPrefs.SetInt("locale", locale);
         PlayerPrefs.SetInt("bgOn", bgOn ? 1 : 0);
         PlayerPrefs.SetInt("duplicateCnt", duplicateCnt);
-        PlayerPrefs.SetString("lastPlayDate", lastPlayDate.ToString());
+        PlayerPrefs.SetString("lastPlayDate", lastPlayDate.ToString("s"));
 
         // Each flag is written through bool.ToString as "True" or "False", joined with commas, for
         // example "True,False,False".

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -12,6 +13,7 @@ using Xunit;
 /// <summary>One test a job, through the scene that the start builds, in frames of 1/60 s.</summary>
 public class GameTests : IDisposable {
     static readonly string android = SystemInfo.operatingSystem;
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
     readonly StringWriter log = new StringWriter();
     GameScene scene;
 
@@ -27,6 +29,7 @@ public class GameTests : IDisposable {
         File.Delete(PlayerPrefs.path);
         Application.platform = RuntimePlatform.Android;
         SystemInfo.operatingSystem = android;
+        CultureInfo.CurrentCulture = culture;
     }
 
     /// <summary>A new program run: the scene built anew, the store not yet initialized.</summary>
@@ -266,13 +269,21 @@ public class GameTests : IDisposable {
         FieldInfo[] fields = typeof(SaveLoad).GetFields();
         foreach (FieldInfo f in fields) Assert.Equal(f.GetValue(Fresh()), f.GetValue(loaded));
 
+        SaveLoad coins = Fresh();
+        coins.CoinUpSave(5);
+        loaded = Fresh();
+        loaded.Load();
+        foreach (FieldInfo f in fields) Assert.Equal(f.GetValue(coins), f.GetValue(loaded));
+
         SaveLoad saved = Fresh();
         saved.coin = 5; saved.currentBG = 1; saved.currentPlayer = 2; saved.playCount = 3; saved.reviveCount = 4;
         saved.bestscore = new[] { 1, 2, 3, 4, 5 }; saved.player_opened[7] = true; saved.bg_opened[3] = true;
         saved.musicOn = saved.soundOn = saved.firstPlay = saved.bgOn = false; saved.removeAd = true;
         saved.attendanceCount = 6; saved.bonus_inarow = 7; saved.dummys[2] = 9; saved.locale = 2; saved.duplicateCnt = 8;
         saved.lastPlayDate = new DateTime(2026, 3, 4, 5, 6, 7);
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         saved.Save();
+        CultureInfo.CurrentCulture = new CultureInfo("en-US"); // the device's region changed
         loaded = Fresh();
         loaded.Load();
         foreach (FieldInfo f in fields) Assert.Equal(f.GetValue(saved), f.GetValue(loaded));
