@@ -109,8 +109,8 @@ public class Admob1N1Manager : MonoBehaviour {
     }
     public void ShowInterstitialAd()
     {
-        int.TryParse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3), out int iOSSystemVersion);
-        if (iOSSystemVersion >= 26)
+        int.TryParse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3), out int androidApiLevel);
+        if (androidApiLevel >= 26)
         {
             return;
         }
@@ -123,8 +123,8 @@ public class Admob1N1Manager : MonoBehaviour {
     }
     public void ShowRewardAd()
     {
-        int.TryParse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3), out int iOSSystemVersion);
-        if (iOSSystemVersion >= 26)
+        int.TryParse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("-") + 1, 3), out int androidApiLevel);
+        if (androidApiLevel >= 26)
         {
             _scM.ReviveEvent();
             return;
