@@ -169,8 +169,6 @@ public class Admob1N1Manager : MonoBehaviour {
     }
     public void HandleRewardBasedVideoRewarded(object sender, Reward args)
     {
-        string type = args.Type;
-        double amount = args.Amount;
         rewardedFlag = true;
 
         Debug.Log("HandleRewardBasedVideoRewarded");

@@ -11,10 +11,7 @@ namespace GoogleMobileAds.Api {
         }
     }
 
-    public class Reward : EventArgs {
-        public string Type = "placeholder";
-        public double Amount = 1;
-    }
+    public class Reward : EventArgs { }
 
     public class AdFailedToLoadEventArgs : EventArgs { }
 
