@@ -134,28 +134,27 @@ public class SaveLoad : MonoBehaviour {
 
             // Split of an empty string gives one empty element, and Convert.ToInt32 then throws; a
             // stored list longer than the array overruns its index.
-            string[] strArray2 = PlayerPrefs.GetString("bestscore").Split(',');
-            for (int i = 0; i < strArray2.Length; i++) {
-                bestscore[i] = Convert.ToInt32(strArray2[i]);
+            string[] savedBestScore = PlayerPrefs.GetString("bestscore").Split(',');
+            for (int i = 0; i < savedBestScore.Length; i++) {
+                bestscore[i] = Convert.ToInt32(savedBestScore[i]);
             }
 
-            string[] strArray = PlayerPrefs.GetString("player_opened").Split(',');
-            for (int i = 0; i < strArray.Length; i++) {
+            string[] savedPlayerOpened = PlayerPrefs.GetString("player_opened").Split(',');
+            for (int i = 0; i < savedPlayerOpened.Length; i++) {
                 // Any value other than the exact text "True" is read as locked.
-                player_opened[i] = (strArray[i] == "True") ? true : false;
+                player_opened[i] = (savedPlayerOpened[i] == "True") ? true : false;
             }
 
-            string[] strArray3 = PlayerPrefs.GetString("bg_opened").Split(',');
-            for (int i = 0; i < strArray3.Length; i++) {
-                bg_opened[i] = (strArray3[i] == "True") ? true : false;
+            string[] savedBgOpened = PlayerPrefs.GetString("bg_opened").Split(',');
+            for (int i = 0; i < savedBgOpened.Length; i++) {
+                bg_opened[i] = (savedBgOpened[i] == "True") ? true : false;
             }
 
 
-            string[] strArray4 = PlayerPrefs.GetString("dummys").Split(',');
-            for (int i = 0; i < strArray4.Length; i++) {
-                dummys[i] = Convert.ToInt32(strArray4[i]);
+            string[] savedDummys = PlayerPrefs.GetString("dummys").Split(',');
+            for (int i = 0; i < savedDummys.Length; i++) {
+                dummys[i] = Convert.ToInt32(savedDummys[i]);
             }
-        } else {
         }
     }
 
