@@ -158,13 +158,13 @@ public class RollingCity : MonoBehaviour {
     /// Returns 0 when the list is empty or every block's first child is at negative z.
     /// </summary>
     public float GetLastTableZ() {
-        float indexZ = 0f;
+        float lastZ = 0f;
         for (int i = 0; i < CurrentBlockList.Count; i++) {
-            if (indexZ < CurrentBlockList[i].transform.GetChild(0).position.z) {
-                indexZ = CurrentBlockList[i].transform.GetChild(0).position.z;
+            if (lastZ < CurrentBlockList[i].transform.GetChild(0).position.z) {
+                lastZ = CurrentBlockList[i].transform.GetChild(0).position.z;
             }
         }
-        return indexZ;
+        return lastZ;
     }
 
 	public void GameOver() {
